@@ -1,0 +1,25 @@
+using System;
+using System.Linq;
+using System.Windows;
+
+namespace LOLRecorder
+{
+	/// <summary>
+	/// Starts the main window; "-minimize" (the start-at-sign-in entry) starts it minimized.
+	/// </summary>
+	public partial class App : Application
+	{
+		private void OnStartup(object sender, StartupEventArgs e)
+		{
+			var window = new LOLRecord2.MainWindow();
+			MainWindow = window;
+			if (e.Args.Contains("-minimize"))
+			{
+				window.WindowState = WindowState.Minimized;
+				window.Show(false);
+			}
+			else
+				window.Show();
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Windows;
+
+namespace LOLRecord2
+{
+	public class DevSettings : Window
+	{
+	}
+}
