@@ -33,9 +33,21 @@ namespace Utils
 		public string QueueString { get { throw new NotImplementedException(); } }
 
 		public static ReplayFile Open(string path, bool headerOnly) { throw new NotImplementedException(); }
-		public void UpdateProperty(string propertyName) { throw new NotImplementedException(); }
+		public void UpdateProperty(string propertyName)
+		{
+			if (PropertyChanged != null)
+				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+		}
+
 		public void Save() { throw new NotImplementedException(); }
-		public bool IsUploaded() { throw new NotImplementedException(); }
+		/// <summary>
+		/// Uploaded replays carry the site's ID, which is positive.
+		/// </summary>
+		public bool IsUploaded()
+		{
+			return replayID > 0;
+		}
+
 		public void Move(string newPath) { throw new NotImplementedException(); }
 	}
 }

@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Text;
 
 namespace Utils
 {
+	/// <summary>
+	/// One player of a replay: who, which champion, score, spells and items.
+	/// </summary>
 	public class ReplayPlayer : INotifyPropertyChanged
 	{
 		public class ReplayItem
@@ -15,7 +19,15 @@ namespace Utils
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
-		public ReplayPlayer(int team, int accountID, string summoner, string champion) { throw new NotImplementedException(); }
+		private bool isSelected;
+
+		public ReplayPlayer(int team, int accountID, string summoner, string champion)
+		{
+			this.team = team;
+			this.accountID = accountID;
+			this.summoner = summoner;
+			this.champion = champion;
+		}
 
 		public int elo { get; set; }
 		public int eloChange { get; set; }
@@ -32,9 +44,43 @@ namespace Utils
 		public int spell1 { get; set; }
 		public int spell2 { get; set; }
 		public List<int> ItemIds { get; set; } = new List<int>();
-		public string ChampionDisplayName { get { throw new NotImplementedException(); } }
+
+		/// <summary>
+		/// The champion's name as shown: "MissFortune" reads "Miss Fortune".
+		/// </summary>
+		public string ChampionDisplayName
+		{
+			get
+			{
+				if (string.IsNullOrEmpty(champion))
+					return "";
+				var name = new StringBuilder();
+				for (int i = 0; i < champion.Length; i++)
+				{
+					if (i > 0 && char.IsUpper(champion[i]) && char.IsLower(champion[i - 1]))
+						name.Append(' ');
+					name.Append(champion[i]);
+				}
+				return name.ToString();
+			}
+		}
+
 		public string IconPath { get { throw new NotImplementedException(); } }
-		public bool IsSelected { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
+
+		/// <summary>
+		/// Set while the search shows this player as a match.
+		/// </summary>
+		public bool IsSelected
+		{
+			get { return isSelected; }
+			set
+			{
+				isSelected = value;
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("IsSelected"));
+			}
+		}
+
 		public ObservableCollection<ReplayItem> Items { get { throw new NotImplementedException(); } }
 	}
 }
