@@ -100,7 +100,19 @@ namespace LOLRecord2
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        public ReplayFile Replay { get; set; }
+        private ReplayFile replay;
+        public ReplayFile Replay
+        {
+            get { return replay; }
+            set
+            {
+                if (replay != null)
+                    replay.PropertyChanged -= OnReplayPropertyChanged;
+                replay = value;
+                if (replay != null)
+                    replay.PropertyChanged += OnReplayPropertyChanged;
+            }
+        }
 
         public bool WasConverted { get; set; }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Text;
 
 namespace Utils
@@ -14,7 +15,11 @@ namespace Utils
 		public class ReplayItem
 		{
 			public int ID { get; set; }
-			public string Path { get { throw new NotImplementedException(); } }
+
+			/// <summary>
+			/// The item's image as an absolute URI.
+			/// </summary>
+			public string Path { get { return Assets.GetItemAssetPath(ID); } }
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;
@@ -65,7 +70,10 @@ namespace Utils
 			}
 		}
 
-		public string IconPath { get { throw new NotImplementedException(); } }
+		/// <summary>
+		/// The champion's image as an absolute URI.
+		/// </summary>
+		public string IconPath { get { return Assets.GetAssetPath("champions", champion); } }
 
 		/// <summary>
 		/// Set while the search shows this player as a match.
@@ -81,6 +89,12 @@ namespace Utils
 			}
 		}
 
-		public ObservableCollection<ReplayItem> Items { get { throw new NotImplementedException(); } }
+		/// <summary>
+		/// ItemIds as items to bind to.
+		/// </summary>
+		public ObservableCollection<ReplayItem> Items
+		{
+			get { return new ObservableCollection<ReplayItem>(ItemIds.Select(id => new ReplayItem { ID = id })); }
+		}
 	}
 }
