@@ -94,8 +94,9 @@ namespace LOLRecorder.Tests
 		private ReplayFile NewReplay(int size)
 		{
 			string path = Path.Combine(fixture.SiteDir, Guid.NewGuid().ToString("N") + ".lrf");
-			File.WriteAllBytes(path, new byte[size]);
-			return new ReplayFile { path = path, name = "test", replayID = -1 };
+			var replay = new ReplayFile { path = path, name = "test", replayID = -1 };
+			replay.Write(new byte[size], 0);
+			return replay;
 		}
 
 		[Fact]
