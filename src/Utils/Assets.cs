@@ -46,12 +46,7 @@ namespace Utils
 		{
 			string path = Path.Combine(LOLUtils.GetAssetCacheDir(), folder, name + ".png");
 			if (!File.Exists(path))
-			{
-				// CodeBase, unlike Location, is the program's own folder also when the assembly
-				// runs from a shadow copy (as under the test runner).
-				string programDir = Path.GetDirectoryName(new Uri(typeof(Assets).Assembly.CodeBase).LocalPath);
-				path = Path.Combine(programDir, "Data", PlaceholderFile);
-			}
+				path = Path.Combine(LOLUtils.ProgramDataDirectory, PlaceholderFile);
 			return new Uri(path).AbsoluteUri;
 		}
 	}

@@ -97,6 +97,14 @@ namespace Utils
 
 		#region Folders
 		/// <summary>
+		/// The Data folder that ships beside the program (versions, languages, placeholder art).
+		/// </summary>
+		public static string ProgramDataDirectory
+		{
+			get { return Path.Combine(Path.GetDirectoryName(typeof(LOLUtils).Assembly.Location), "Data"); }
+		}
+
+		/// <summary>
 		/// Logs and caches; option dataDirectory, by default in the user's application data.
 		/// </summary>
 		public static string ReplayDataDirectory
@@ -367,7 +375,7 @@ namespace Utils
 				if (versions == null)
 				{
 					var list = new List<string[]>();
-					string file = Path.Combine(Path.GetDirectoryName(typeof(LOLUtils).Assembly.Location), "Data", "versions.txt");
+					string file = Path.Combine(ProgramDataDirectory, "versions.txt");
 					try
 					{
 						foreach (string line in File.ReadAllLines(file))

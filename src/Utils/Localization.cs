@@ -92,8 +92,7 @@ namespace Utils
 
 		private static string LanguageDirectory
 		{
-			// CodeBase rather than Location: a shadow-copied assembly (test runners) is elsewhere.
-			get { return Path.Combine(Path.GetDirectoryName(new Uri(typeof(Localization).Assembly.CodeBase).LocalPath), "Data", "Languages"); }
+			get { return Path.Combine(LOLUtils.ProgramDataDirectory, "Languages"); }
 		}
 
 		private static void Load()
