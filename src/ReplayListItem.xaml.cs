@@ -1,0 +1,73 @@
+using System;
+using System.Net;
+using System.Threading;
+using System.Windows;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+
+namespace LOLRecord2
+{
+    /// <summary>
+    /// The detailed replay list row: map, name, date, length, game type, both teams, and the play
+    /// and upload buttons.
+    /// </summary>
+    public partial class ReplayListItem : ReplayListItemBase
+    {
+        public ReplayListItem()
+        {
+            InitializeComponent();
+            // Hooked here: XAML on a root of this project's own type binds handlers by exact
+            // signature, which the base's OnMouseDown(object, EventArgs) does not have.
+            Loaded += OnLoaded;
+            MouseDown += OnMouseDown;
+            WPF.Localization.LocalizeControl(playButton);
+            WPF.Localization.LocalizeControl(uploadButton);
+            WPF.Localization.LocalizeControl(cancelButton);
+            WPF.Localization.LocalizeControl(viewButton);
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs args)
+        {
+            InitContextMenu();
+            UpdateButtons();
+            // A replay added less than two seconds ago fades in the rest of the way.
+            double alpha = ReplayData.Alpha;
+            if (alpha < 1)
+                BeginAnimation(OpacityProperty, new DoubleAnimation(alpha, 1, TimeSpan.FromSeconds((1 - alpha) * 2)));
+        }
+
+        /// <summary>
+        /// Upload until the replay is online, then View; progress and Cancel while uploading.
+        /// </summary>
+        protected override void UpdateButtons()
+        {
+            bool uploaded = ReplayData.Replay.IsUploaded();
+            if (ReplayData.Uploading)
+            {
+                uploadButton.Visibility = Visibility.Collapsed;
+                viewButton.Visibility = Visibility.Collapsed;
+                uploadProgress.Visibility = Visibility.Visible;
+                cancelButton.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                uploadButton.Visibility = uploaded ? Visibility.Collapsed : Visibility.Visible;
+                viewButton.Visibility = uploaded ? Visibility.Visible : Visibility.Collapsed;
+                uploadProgress.Visibility = Visibility.Collapsed;
+                cancelButton.Visibility = Visibility.Collapsed;
+                uploadProgress.Value = 0;
+            }
+        }
+
+        /// <summary>
+        /// Called from the upload's thread; at most ten updates a second reach the UI thread.
+        /// </summary>
+        protected override void UpdateProgress(UploadProgressChangedEventArgs args)
+        {
+            if ((DateTime.Now - lastUploadTime).TotalMilliseconds < 100)
+                return;
+            lastUploadTime = DateTime.Now;
+            Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => uploadProgress.Value = args.ProgressPercentage));
+        }
+    }
+}
