@@ -76,6 +76,12 @@ namespace Utils
 		public string IconPath { get { return Assets.GetAssetPath("champions", champion); } }
 
 		/// <summary>
+		/// The summoner spells' images as absolute URIs, for the details pane.
+		/// </summary>
+		public string Spell1IconPath { get { return Assets.GetAssetPath("spells", spell1.ToString()); } }
+		public string Spell2IconPath { get { return Assets.GetAssetPath("spells", spell2.ToString()); } }
+
+		/// <summary>
 		/// Set while the search shows this player as a match.
 		/// </summary>
 		public bool IsSelected
