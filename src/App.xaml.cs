@@ -13,13 +13,11 @@ namespace LOLRecorder
 		{
 			var window = new LOLRecord2.MainWindow();
 			MainWindow = window;
-			if (e.Args.Contains("-minimize"))
-			{
+			bool minimize = e.Args.Contains("-minimize");
+			window.Show(!minimize);
+			// Showing restores the saved window state, so the minimize comes after it.
+			if (minimize)
 				window.WindowState = WindowState.Minimized;
-				window.Show(false);
-			}
-			else
-				window.Show();
 		}
 	}
 }
