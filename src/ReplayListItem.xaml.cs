@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Threading;
 using System.Windows;
-using System.Windows.Media.Animation;
 using System.Windows.Threading;
 
 namespace LOLRecord2
@@ -16,24 +15,10 @@ namespace LOLRecord2
         public ReplayListItem()
         {
             InitializeComponent();
-            // Hooked here: XAML on a root of this project's own type binds handlers by exact
-            // signature, which the base's OnMouseDown(object, EventArgs) does not have.
-            Loaded += OnLoaded;
-            MouseDown += OnMouseDown;
             WPF.Localization.LocalizeControl(playButton);
             WPF.Localization.LocalizeControl(uploadButton);
             WPF.Localization.LocalizeControl(cancelButton);
             WPF.Localization.LocalizeControl(viewButton);
-        }
-
-        private void OnLoaded(object sender, RoutedEventArgs args)
-        {
-            InitContextMenu();
-            UpdateButtons();
-            // A replay added less than two seconds ago fades in the rest of the way.
-            double alpha = ReplayData.Alpha;
-            if (alpha < 1)
-                BeginAnimation(OpacityProperty, new DoubleAnimation(alpha, 1, TimeSpan.FromSeconds((1 - alpha) * 2)));
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Net;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Utils;
 using WPFUtils;
@@ -24,7 +25,23 @@ namespace LOLRecord2
 
         public ReplayListItemBase()
         {
+            // Hooked here: XAML on a root of this project's own type binds handlers by exact
+            // signature, which OnMouseDown(object, EventArgs) does not have.
+            Loaded += OnLoaded;
+            MouseDown += OnMouseDown;
+        }
 
+        /// <summary>
+        /// Builds the menu and the buttons; a replay added less than two seconds ago fades in the
+        /// rest of the way.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs args)
+        {
+            InitContextMenu();
+            UpdateButtons();
+            double alpha = ReplayData.Alpha;
+            if (alpha < 1)
+                BeginAnimation(OpacityProperty, new DoubleAnimation(alpha, 1, TimeSpan.FromSeconds((1 - alpha) * 2)));
         }
 
         protected virtual void UpdateProgress(UploadProgressChangedEventArgs args)

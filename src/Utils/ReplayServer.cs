@@ -27,10 +27,6 @@ namespace Utils
 			internal UploadProgressCallback progress;
 			internal WebClient client;
 			internal bool cancelled;
-			/// <summary>
-			/// The caller's thread context: an upload started by a login still reports there.
-			/// </summary>
-			internal SynchronizationContext context;
 
 			/// <summary>
 			/// Stops the upload, or drops it while it waits for a login.
@@ -127,12 +123,7 @@ namespace Utils
 				if (token != null)
 				{
 					foreach (ReplayUpload upload in waiting)
-					{
-						if (upload.context != null)
-							upload.context.Post(state => Start((ReplayUpload)state), upload);
-						else
-							Start(upload);
-					}
+						Start(upload);
 				}
 			});
 		}
@@ -182,7 +173,7 @@ namespace Utils
 		/// </summary>
 		public static void Upload(ReplayFile replay, ReplayUploadCallback done, UploadProgressCallback progress)
 		{
-			var upload = new ReplayUpload { replay = replay, done = done, progress = progress, context = SynchronizationContext.Current };
+			var upload = new ReplayUpload { replay = replay, done = done, progress = progress };
 			lock (sync)
 				uploads.Add(upload);
 			Start(upload);
