@@ -254,7 +254,7 @@ namespace LOLRecord2
             }
             if (this.IsVisible)
             {
-                if (overlay == null) overlay = new LOLRecord2.WPF.OverlayWindow();
+                if (overlay == null || !overlay.IsOpen) overlay = new LOLRecord2.WPF.OverlayWindow();
                 overlay.FadeOut(this);
             }
             // The browser stays hidden when the window is not visible; a later resize makes it
