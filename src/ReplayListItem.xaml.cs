@@ -52,7 +52,7 @@ namespace LOLRecord2
             if ((DateTime.Now - lastUploadTime).TotalMilliseconds < 100)
                 return;
             lastUploadTime = DateTime.Now;
-            Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => uploadProgress.Value = args.ProgressPercentage));
+            Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => uploadProgress.Value = args.BytesSent * 100 / args.TotalBytesToSend));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -17,9 +18,10 @@ namespace Utils
 		public static bool SaveBackups = true;
 
 		/// <summary>
-		/// The backup copies made so far.
+		/// The backup copies made so far; enumerating it walks a snapshot, so conversions may add
+		/// meanwhile.
 		/// </summary>
-		public static List<string> Backups = new List<string>();
+		public static ConcurrentBag<string> Backups = new ConcurrentBag<string>();
 
 		/// <summary>
 		/// Rewrites an older-layout replay in the current layout, first copying it to the backup

@@ -185,7 +185,7 @@ namespace Utils
 		public static ReplayUpload GetUpload(ReplayFile replay)
 		{
 			lock (sync)
-				return uploads.Find(u => u.replay == replay);
+				return uploads.Find(u => u.replay.path == replay.path);
 		}
 
 		private static void Start(ReplayUpload upload)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -38,8 +39,7 @@ namespace LOLRecorder.Tests
 			LOLUtils.SetOption("replayDirectory", oldReplayDir);
 			LOLUtils.SetOption("dataDirectory", oldDataDir);
 			ReplayConverter.SaveBackups = oldSaveBackups;
-			ReplayConverter.Backups.Clear();
-			ReplayConverter.Backups.AddRange(oldBackups);
+			ReplayConverter.Backups = new ConcurrentBag<string>(oldBackups);
 			Directory.Delete(root, true);
 		}
 

@@ -163,18 +163,25 @@ namespace LOLRecorder.Tests
 		}
 
 		[Fact]
-		public void CancelStopsARunningUpload()
+		public void CancelThroughTheReplayReadAgainStopsARunningUpload()
 		{
 			ReplayServer.Login("alice", "secret");
 			WaitFor("Logged In");
 			ReplayFile replay = NewReplay(64 * 1024 * 1024);
+			// The list row holds a copy read again from the file, as after the save of a re-upload.
+			ReplayFile rowReplay = ReplayFile.Open(replay.path, true);
 			var done = new ManualResetEvent(false);
-			ReplayServer.Upload(replay, () => done.Set(), args => ReplayServer.GetUpload(replay).Cancel());
+			ReplayServer.Upload(replay, () => done.Set(), args =>
+			{
+				ReplayServer.ReplayUpload upload = ReplayServer.GetUpload(rowReplay);
+				if (upload != null)
+					upload.Cancel();
+			});
 
 			Assert.True(done.WaitOne(20000));
 			WaitFor("Upload Cancelled");
 			Assert.Equal(-1, replay.replayID);
-			Assert.Null(ReplayServer.GetUpload(replay));
+			Assert.Null(ReplayServer.GetUpload(rowReplay));
 		}
 
 		[Fact]
