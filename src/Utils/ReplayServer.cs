@@ -180,7 +180,7 @@ namespace Utils
 		}
 
 		/// <summary>
-		/// The upload of this replay that is running or waiting for a login; null when none.
+		/// The upload of this replay file (by path) that is running or waiting for a login; null when none.
 		/// </summary>
 		public static ReplayUpload GetUpload(ReplayFile replay)
 		{
