@@ -12,6 +12,7 @@ namespace LOLRecord2
 	public partial class OptionsWindow : Window
 	{
 		private string initialLanguage = "English";
+		private string initialNamingScheme;
 		private static string DEFAULT_REPLAY_FILE_NAME = "<summoner> - <champion>";
 		private ReplayFile previewLRF;
 
@@ -110,11 +111,12 @@ namespace LOLRecord2
 		}
 
 		/// <summary>
-		/// The caller is expected to call this after a cancelled dialog, because language changes
-		/// are applied live.
+		/// The caller is expected to call this after a cancelled dialog, because language and
+		/// naming scheme changes are applied live.
 		/// </summary>
 		public void CancelSettings()
 		{
+			LOLUtils.SetOption("replayNameFormat", this.initialNamingScheme);
 			// Reset language if changed
 			if (this.initialLanguage != Localization.CurrentLanguage) {
 				Localization.SetLanguage(this.initialLanguage);
@@ -137,7 +139,8 @@ namespace LOLRecord2
 			this.LOLPath.Text = LOLUtils.GetExeDir();
 			this.ReplayDir.Text = LOLUtils.GetRootReplayDir();
 			this.DataDir.Text = LOLUtils.ReplayDataDirectory;
-			this.NamingScheme.Text = LOLUtils.GetOption("replayNameFormat", DEFAULT_REPLAY_FILE_NAME).ToString();
+			this.initialNamingScheme = LOLUtils.GetOption("replayNameFormat", DEFAULT_REPLAY_FILE_NAME).ToString();
+			this.NamingScheme.Text = this.initialNamingScheme;
 			if (ShowDevSettings)
 				this.devSettingsButton.Visibility = Visibility.Visible;
 
@@ -424,7 +427,7 @@ namespace LOLRecord2
 		{
 			// SetReplayName reads the format from the stored option, so the option is written
 			// before the preview is built. It therefore changes on every keystroke, not only on
-			// OK.
+			// OK; CancelSettings restores it.
 			LOLUtils.SetOption("replayNameFormat", NamingScheme.Text);
 			LOLUtils.SetReplayName(previewLRF);
 			this.namingSchemePreview.Content = previewLRF.name;

@@ -59,7 +59,7 @@ namespace LOLRecord2
             WPF.Localization.LocalizeControl(kdaIcon);
 
             // With no screenshots yet, the album is given a 2000 ms delay before it checks again.
-            if (replayData.Replay.screenshots == null)
+            if (data.Replay == null || data.Replay.screenshots == null)
             {
                 //Pause for a couple of seconds and re-check for screenshots
                 Album.Init(replayData, 0, 2000);
@@ -70,7 +70,7 @@ namespace LOLRecord2
             }
 
             // The enlarge button only appears once at least one screenshot exists.
-            if (data.Replay.screenshots != null && data.Replay.screenshots.Count > 0)
+            if (data.Replay != null && data.Replay.screenshots != null && data.Replay.screenshots.Count > 0)
             {
                 EnlargeScreenshotBtn.Visibility = System.Windows.Visibility.Visible;
             }

@@ -175,7 +175,7 @@ namespace LOLRecord2
         {
             get
             {
-                List<ReplayPlayer> players = Team1Players;
+                List<ReplayPlayer> players = Team2Players;
                 // Only Dominion replays are sorted by score; other modes keep the recorded player
                 // order.
                 if (IsDominion)
@@ -188,7 +188,7 @@ namespace LOLRecord2
         {
             get
             {
-                List<ReplayPlayer> players = Team2Players;
+                List<ReplayPlayer> players = Team1Players;
                 if (IsDominion)
                     players.Sort(new Comparison<ReplayPlayer>(ComparePlayers));
                 return players;

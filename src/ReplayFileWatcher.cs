@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -211,7 +212,16 @@ namespace LOLRecord2
 					{
 						foreach (string name in missing)
 							replayIndex.ReplaysNames.Remove(name);
-						replayIndex.Save();
+						// A failed save is only logged here; AddExistingFiles saves again and
+						// reports it.
+						try
+						{
+							replayIndex.Save();
+						}
+						catch (Exception ex)
+						{
+							Logger.Log("Error saving replay index:\n" + ex.ToString());
+						}
 					}
 					replayList.AddReplays(loaded);
 				}
@@ -277,7 +287,13 @@ namespace LOLRecord2
 				}
 
 				if (!found)
+				{
+					// A replay that this program moved is listed under its new path already and is
+					// only refreshed; any other is loaded and added.
+					if (!replayList.ReplayFiles.Any(d => d.Replay.path == e.FullPath))
+						replayIndex.ReplaysNames.Remove(e.FullPath);
 					AddReplay(e.FullPath, true);
+				}
 			});
 		}
 

@@ -303,8 +303,7 @@ namespace LOLRecord2 {
                 List<string> files = new List<string>();
                 for (int i = 0; i < SelectedItems.Count; i++) {
                     ReplayFileData data = SelectedItems[i] as ReplayFileData;
-                    // Paths are unescaped so the drag target receives real file system paths.
-                    files.Add(Uri.UnescapeDataString(data.Replay.path));
+                    files.Add(data.Replay.path);
                 }
                 // No drag starts while the window splitter is being moved; draggingItems stays
                 // set, so a later move can still begin one.

@@ -79,7 +79,7 @@ namespace LOLRecord2
 
         private void Form_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Closing is always cancelled, so a plain Close leaves this window open.
+            // Closing is cancelled until Destroy, so a plain Close leaves this window open.
             e.Cancel = true;
         }
 
@@ -110,6 +110,7 @@ namespace LOLRecord2
             var owner = sender as Window;
             if (owner.IsVisible)
             {
+                owner.IsVisibleChanged -= InitOwner;
                 this.Owner = owner;
                 if (initialUrl != null) NavigateTo(initialUrl);
             }
@@ -117,16 +118,21 @@ namespace LOLRecord2
 
         public void Destroy()
         {
+            Window owner = Window.GetWindow(_placementTarget);
+            owner.SizeChanged -= OnSizeLocationChanged;
+            owner.LocationChanged -= OnSizeLocationChanged;
+            owner.IsVisibleChanged -= InitOwner;
+            _placementTarget.SizeChanged -= OnSizeLocationChanged;
+            _placementTarget.IsVisibleChanged -= VisibilityChanged;
             if (_wb != null)
             {
-                // Loading a blank page first pulls the old content down before the control is
-                // disposed.
-                NavigateTo(null);
-
                 WebBrowser.Navigated -= OnNavigated;
                 WebBrowser.Navigating -= OnNavigating;
                 try
                 {
+                    // Loading a blank page first pulls the old content down before the control is
+                    // disposed. It starts here, as a queued NavigateTo would run after disposal.
+                    _wb.NavigateToString("<body onload=\"focus()\"></body>");
                     // Clears the keyboard site's link back to the browser through reflection; a
                     // failure here is logged and disposal goes on regardless.
                     var obj = ((System.Windows.Interop.IKeyboardInputSink)_wb).KeyboardInputSite;
@@ -148,6 +154,7 @@ namespace LOLRecord2
                 _wb = null;
                 HostGrid.Children.Clear();
             }
+            this.Closing -= Form_Closing;
             this.Close();
         }
 

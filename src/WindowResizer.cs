@@ -30,9 +30,12 @@ namespace LOLRecord2
 
 		private static HwndSource hwndSource;
 		private static Window activeWin;
+		// One delegate instance, so that Destroy removes the very hook that was added.
+		private static readonly HwndSourceHook hook = WndProc;
 
 		public static void Init(Window activeW)
 		{
+			Destroy();
 			activeWin = activeW;
 			// The message hook needs an HwndSource, which exists only once SourceInitialized
 			// fires, so hooking waits for that event.
@@ -41,6 +44,10 @@ namespace LOLRecord2
 
 		public static void Destroy()
 		{
+			if (activeWin != null)
+				activeWin.SourceInitialized -= InitializeWindowSource;
+			if (hwndSource != null)
+				hwndSource.RemoveHook(hook);
 			activeWin = null;
 			hwndSource = null;
 		}
@@ -60,7 +67,7 @@ namespace LOLRecord2
 		private static void InitializeWindowSource(object sender, EventArgs e)
 		{
 			hwndSource = PresentationSource.FromVisual((System.Windows.Media.Visual)sender) as HwndSource;
-			hwndSource.AddHook(WndProc);
+			hwndSource.AddHook(hook);
 		}
 
 		private static IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
@@ -76,8 +83,9 @@ namespace LOLRecord2
 					// The border reuses HTLEFT's value, so the resize strip is 10 pixels wide.
 					int borderWidth = HTLEFT;
 					// lParam packs the screen cursor position, X in the low word and Y in the high
-					// word, in the same space as GetWindowRect.
-					var mousePos = new Drawing.Point(lParam.ToInt32());
+					// word, in the same space as GetWindowRect. Only the low 32 bits are taken, as a
+					// 64-bit process may get them zero-extended.
+					var mousePos = new Drawing.Point(unchecked((int)lParam.ToInt64()));
 					WINAPI.RECT winRect;
 					WINAPI.GetWindowRect(hwndSource.Handle, out winRect);
 					winRect.X += borderWidth;

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace WPFUtils
 {
 	/// <summary>
-	/// Batch operations raise a single Reset instead of one event per item.
+	/// Batch operations raise a single Reset, with Count and Item[] changes, instead of one event
+	/// per item.
 	/// </summary>
 	public class ObservableCollection<T> : System.Collections.ObjectModel.ObservableCollection<T>
 	{
@@ -25,6 +27,8 @@ namespace WPFUtils
 		{
 			foreach (T item in collection)
 				Items.Add(item);
+			OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+			OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
 			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 		}
 
@@ -32,6 +36,8 @@ namespace WPFUtils
 		{
 			foreach (T item in collection)
 				Items.Remove(item);
+			OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+			OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
 			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 		}
 
@@ -48,6 +54,8 @@ namespace WPFUtils
 			Items.Clear();
 			foreach (T item in collection)
 				Items.Add(item);
+			OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+			OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
 			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 		}
 	}

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Runtime.Serialization;
 using LOLRecord2;
 using Utils;
@@ -74,6 +76,26 @@ namespace LOLRecorder.Tests
 			Assert.True(filter.Accepts(Replay("a", 1, bob)));
 			Assert.True(bob.IsSelected);
 			Assert.False(filter.Accepts(Replay("b", 1, Player("Some Guy", "Ashe"), Player("Other", "MissFortune"))));
+		}
+
+		[Fact]
+		public void SortedTeamListsHoldTheirOwnTeam()
+		{
+			ReplayPlayer blue = new ReplayPlayer(1, 1, "Bob", "Ashe");
+			ReplayPlayer purple = new ReplayPlayer(2, 2, "Ann", "Annie");
+			ReplayFileData data = Replay("a", 1, blue, purple);
+			Assert.Equal(new[] { blue }, data.SortedTeam1Players);
+			Assert.Equal(new[] { purple }, data.SortedTeam2Players);
+		}
+
+		[Fact]
+		public void BatchChangesOfTheListRaiseCount()
+		{
+			WPFUtils.ObservableCollection<ReplayFileData> files = new WPFUtils.ObservableCollection<ReplayFileData>();
+			List<string> changed = new List<string>();
+			((INotifyPropertyChanged)files).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+			files.AddRange(new[] { Replay("a", 1) });
+			Assert.Contains("Count", changed);
 		}
 
 		[Fact]
