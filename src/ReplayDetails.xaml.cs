@@ -111,7 +111,7 @@ namespace LOLRecord2
                     List<ReplayPlayer> team1Sorted = data.SortedTeam1Players;
                     List<ReplayPlayer> team2Sorted = data.SortedTeam2Players;
 
-                    double h = 0;
+                    double iconBottom = 0;
                     for (int i = 0; i < team1Sorted.Count; i++)
                     {
                         if (team1Sorted[i].summoner == data.Replay.summonerName)
@@ -120,7 +120,7 @@ namespace LOLRecord2
                             // assuming 25-pixel rows and a team list centred as if it held six.
                             // For example, with five players and the recorder first, 169 - 25 -
                             // 12.5 = 131.5.
-                            h = 169 - ((i + 1) * 25) - (6 - team1Sorted.Count) * 25 * 0.5;
+                            iconBottom = 169 - ((i + 1) * 25) - (6 - team1Sorted.Count) * 25 * 0.5;
                             break;
                         }
                     }
@@ -132,16 +132,16 @@ namespace LOLRecord2
                             // five players and the recorder first, 336 - 25 - 12.5 = 298.5. This
                             // loop runs after the first, so a name found in both teams ends up
                             // placed here.
-                            h = 336 - ((i + 1) * 25) - (6 - team2Sorted.Count) * 25 * 0.5;
+                            iconBottom = 336 - ((i + 1) * 25) - (6 - team2Sorted.Count) * 25 * 0.5;
                             break;
                         }
                     }
 
-                    // h stays 0 when the name matches no player, so the icon stays hidden.
-                    if (h > 0)
+                    // iconBottom stays 0 when the name matches no player, so the icon stays hidden.
+                    if (iconBottom > 0)
                     {
                         ViewerIcon.Visibility = System.Windows.Visibility.Visible;
-                        ViewerIcon.Margin = new System.Windows.Thickness(565, 0, 0, h);
+                        ViewerIcon.Margin = new System.Windows.Thickness(565, 0, 0, iconBottom);
                         ViewerIcon.ToolTip = string.Format(Utils.Localization.GetLocString("PovString", "From {0}'s POV"),
                                                            data.Replay.summonerName);
                     }

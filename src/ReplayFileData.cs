@@ -300,14 +300,14 @@ namespace LOLRecord2
                 // With no positive elo, or no players, the text is empty.
                 if (Replay.players.Count > 0)
                 {
-                    int avgElo = 0;
+                    int eloSum = 0;
                     foreach(ReplayPlayer player in Replay.players)
                     {
                         if(player.elo > 0)
-                            avgElo += player.elo;
+                            eloSum += player.elo;
                     }
-                    if (avgElo > 0)
-                        return " ~" + (avgElo / Replay.players.Count) + "elo";
+                    if (eloSum > 0)
+                        return " ~" + (eloSum / Replay.players.Count) + "elo";
                 }
                 return "";
             }

@@ -29,7 +29,7 @@ namespace LOLRecord2
             // back to null.
             if (element != null && element.ToolTip == null)
             {
-                Utils.ReplayPlayer player = ((FrameworkElement)sender).DataContext as Utils.ReplayPlayer;
+                Utils.ReplayPlayer player = element.DataContext as Utils.ReplayPlayer;
                 element.ToolTip = LOLRecord2.LOLTooltip.GeneratePlayerTooltip(player);
             }
         }
