@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using System.Diagnostics;
 using System.Windows.Navigation;
 using Action = System.Action;
-using Loading = System.Windows.Controls.Image;
 using Utils;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -135,15 +134,15 @@ namespace LOLRecord2
                     _wb.NavigateToString("<body onload=\"focus()\"></body>");
                     // Clears the keyboard site's link back to the browser through reflection; a
                     // failure here is logged and disposal goes on regardless.
-                    var obj = ((System.Windows.Interop.IKeyboardInputSink)_wb).KeyboardInputSite;
-                    if (obj!=null)
+                    var site = ((System.Windows.Interop.IKeyboardInputSink)_wb).KeyboardInputSite;
+                    if (site!=null)
                     {
-                        obj.Unregister();
-                        System.Type type = obj.GetType();
+                        site.Unregister();
+                        System.Type type = site.GetType();
                         System.Reflection.FieldInfo fieldInfo = type.GetField("_sinkElement",
                          System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                         if (fieldInfo != null)
-                            fieldInfo.SetValue(obj, null);
+                            fieldInfo.SetValue(site, null);
                     }
                 }
                 catch (Exception e)
@@ -229,8 +228,8 @@ namespace LOLRecord2
             if (browseHistory.Count > 1)
             {
                 browseHistory.Pop();
-                string word = browseHistory.Pop();
-                NavigateTo(word);
+                string url = browseHistory.Pop();
+                NavigateTo(url);
             }
         }
 

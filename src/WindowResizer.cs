@@ -33,10 +33,10 @@ namespace LOLRecord2
 		// One delegate instance, so that Destroy removes the very hook that was added.
 		private static readonly HwndSourceHook hook = WndProc;
 
-		public static void Init(Window activeW)
+		public static void Init(Window window)
 		{
 			Destroy();
-			activeWin = activeW;
+			activeWin = window;
 			// The message hook needs an HwndSource, which exists only once SourceInitialized
 			// fires, so hooking waits for that event.
 			activeWin.SourceInitialized += InitializeWindowSource;
@@ -80,8 +80,7 @@ namespace LOLRecord2
 				// handling.
 				if (activeWin.WindowState != WindowState.Maximized)
 				{
-					// The border reuses HTLEFT's value, so the resize strip is 10 pixels wide.
-					int borderWidth = HTLEFT;
+					int borderWidth = 10;
 					// lParam packs the screen cursor position, X in the low word and Y in the high
 					// word, in the same space as GetWindowRect. Only the low 32 bits are taken, as a
 					// 64-bit process may get them zero-extended.

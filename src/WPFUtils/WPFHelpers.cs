@@ -16,7 +16,7 @@ namespace WPFUtils
     public class WPFHelpers
     {
         private delegate void NoArgDelegate();
-        static NoArgDelegate be = delegate { };
+        static NoArgDelegate emptyDelegate = delegate { };
 
         /// <summary>
         /// Queuing an empty delegate at Loaded priority blocks until the dispatcher has run every
@@ -27,7 +27,7 @@ namespace WPFUtils
         {
             // do actual work first
             // then
-            obj.Dispatcher.Invoke(DispatcherPriority.Loaded, be);
+            obj.Dispatcher.Invoke(DispatcherPriority.Loaded, emptyDelegate);
         }
 
         public static void SaveWindowState(Window window)
@@ -43,38 +43,38 @@ namespace WPFUtils
             // window state
             try
             {
-                var ws = WinUtils.ParseObj<WindowState>(WinUtils.ReadRegValue("SOFTWARE\\LOLReplay",
+                var state = WinUtils.ParseObj<WindowState>(WinUtils.ReadRegValue("SOFTWARE\\LOLReplay",
                     "window_state", (window.WindowState.ToString())).ToString());
                 // A saved Minimized state is ignored so the window never opens minimized; a
                 // missing or unparsable value falls back to the current state through the catch.
-                if (ws != WindowState.Minimized) window.WindowState = ws;
+                if (state != WindowState.Minimized) window.WindowState = state;
             }
             catch { } // defaults
 
             // window size
-            Size ws2 = WinUtils.LoadWindowSize("SOFTWARE\\LOLReplay",
+            Size size = WinUtils.LoadWindowSize("SOFTWARE\\LOLReplay",
                 new Size((int)window.Width, (int)window.Height));
             // window position
-            Point wp = WinUtils.LoadWindowPos("SOFTWARE\\LOLReplay",
-                new Point((int)window.Left, (int)window.Top), ws2);
+            Point pos = WinUtils.LoadWindowPos("SOFTWARE\\LOLReplay",
+                new Point((int)window.Left, (int)window.Top), size);
             // When the stored size equals the current size, the height is nudged by 5 so the size
             // passed to MoveWindow always differs from the current one.
-            if (ws2.Height == window.Height && ws2.Width == window.Width) ws2.Height += 5;
+            if (size.Height == window.Height && size.Width == window.Width) size.Height += 5;
 
             // sanity
-            if (wp.X < -10000 || wp.X > 10000 || wp.Y < -10000 || wp.Y > 10000
-                || ws2.Width < -10000 || ws2.Width > 10000
-                || ws2.Height < -10000 || ws2.Height > 10000) return;
+            if (pos.X < -10000 || pos.X > 10000 || pos.Y < -10000 || pos.Y > 10000
+                || size.Width < -10000 || size.Width > 10000
+                || size.Height < -10000 || size.Height > 10000) return;
 
             // we don't want to initialize the window off-screen
-            if (wp.X < System.Windows.Forms.SystemInformation.VirtualScreen.Left)
-                wp.X = System.Windows.Forms.SystemInformation.VirtualScreen.Left;
-            if (wp.Y < System.Windows.Forms.SystemInformation.VirtualScreen.Top)
-                wp.Y = System.Windows.Forms.SystemInformation.VirtualScreen.Top;
-            if (wp.X + ws2.Width > System.Windows.Forms.SystemInformation.VirtualScreen.Right)
-                wp.X = System.Windows.Forms.SystemInformation.VirtualScreen.Right - ws2.Width;
-            if (wp.Y + ws2.Height > System.Windows.Forms.SystemInformation.VirtualScreen.Bottom)
-                wp.Y = System.Windows.Forms.SystemInformation.VirtualScreen.Bottom - ws2.Height;
+            if (pos.X < System.Windows.Forms.SystemInformation.VirtualScreen.Left)
+                pos.X = System.Windows.Forms.SystemInformation.VirtualScreen.Left;
+            if (pos.Y < System.Windows.Forms.SystemInformation.VirtualScreen.Top)
+                pos.Y = System.Windows.Forms.SystemInformation.VirtualScreen.Top;
+            if (pos.X + size.Width > System.Windows.Forms.SystemInformation.VirtualScreen.Right)
+                pos.X = System.Windows.Forms.SystemInformation.VirtualScreen.Right - size.Width;
+            if (pos.Y + size.Height > System.Windows.Forms.SystemInformation.VirtualScreen.Bottom)
+                pos.Y = System.Windows.Forms.SystemInformation.VirtualScreen.Bottom - size.Height;
 
             // DIT IS HET ENIGE WAT WERKT VOOR ZOWEL ENKEL- ALS MULTIBEELDSCHERMEN
 
@@ -82,7 +82,7 @@ namespace WPFUtils
             // The source is null until the window has an HWND, so calling this before the window
             // is shown restores only the window state, not the size or position.
             if (src != null)
-                WINAPI.MoveWindow(src.Handle, wp.X, wp.Y, ws2.Width, ws2.Height, true);
+                WINAPI.MoveWindow(src.Handle, pos.X, pos.Y, size.Width, size.Height, true);
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace WPFUtils
             // The point is still relative to the window's client area, so ClientToScreen adds the
             // window's screen origin.
             WINAPI.ClientToScreen(hwndSource.Handle, ref pointInScreenIntCoordinates);
-            return new System.Windows.Point((double)pointInScreenIntCoordinates.x, (double)pointInScreenIntCoordinates.y);
+            return new System.Windows.Point(pointInScreenIntCoordinates.x, pointInScreenIntCoordinates.y);
         }
     }
 }
