@@ -278,7 +278,7 @@ namespace LOLRecord2
 				if (!File.Exists(shortcutPath) && StartWithWindowsChk.IsChecked == true) {
 					// The path is quoted so spaces survive. "-minimize" is passed so a launch at
 					// sign-in starts minimized.
-					string regVal = "\"" + System.Windows.Forms.Application.ExecutablePath.ToString() + "\" -minimize";
+					string regVal = "\"" + System.Windows.Forms.Application.ExecutablePath + "\" -minimize";
 					Utils.WinUtils.WriteRegValue(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", "LOLReplay Recorder", regVal);
 				}
 

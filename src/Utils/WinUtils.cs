@@ -184,10 +184,10 @@ namespace Utils
 		{
 			WriteRegValue(regKey, "window_state", state);
 			WriteRegValue(regKey, "window_visible", visible.ToString());
-			WriteRegValue(regKey, "window_x", (object)pos.X);
-			WriteRegValue(regKey, "window_y", (object)pos.Y);
-			WriteRegValue(regKey, "window_width", (object)size.Width);
-			WriteRegValue(regKey, "window_height", (object)size.Height);
+			WriteRegValue(regKey, "window_x", pos.X);
+			WriteRegValue(regKey, "window_y", pos.Y);
+			WriteRegValue(regKey, "window_width", size.Width);
+			WriteRegValue(regKey, "window_height", size.Height);
 		}
 
 		public static Drawing.Size LoadWindowSize(string regKey, Drawing.Size defaultSize)
