@@ -11,7 +11,7 @@ namespace LOLRecord2.WPF {
     public partial class ScreenshotWindow {
         /// <summary>
         /// Opens faded in and hands the album the replay's pictures with the chosen index as the
-        /// first one shown; the 100 passed to Init is not explained here.
+        /// first one shown; the album looks for them again after 100 ms.
         /// </summary>
         public ScreenshotWindow(ReplayFileData data, int currentIndex) {
             InitializeComponent();
