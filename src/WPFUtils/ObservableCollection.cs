@@ -27,18 +27,14 @@ namespace WPFUtils
 		{
 			foreach (T item in collection)
 				Items.Add(item);
-			OnPropertyChanged(new PropertyChangedEventArgs("Count"));
-			OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+			OnBatchChanged();
 		}
 
 		public void RemoveRange(IEnumerable<T> collection)
 		{
 			foreach (T item in collection)
 				Items.Remove(item);
-			OnPropertyChanged(new PropertyChangedEventArgs("Count"));
-			OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+			OnBatchChanged();
 		}
 
 		/// <summary>
@@ -54,6 +50,11 @@ namespace WPFUtils
 			Items.Clear();
 			foreach (T item in collection)
 				Items.Add(item);
+			OnBatchChanged();
+		}
+
+		private void OnBatchChanged()
+		{
 			OnPropertyChanged(new PropertyChangedEventArgs("Count"));
 			OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
 			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
